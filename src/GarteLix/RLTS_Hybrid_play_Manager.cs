@@ -223,6 +223,7 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	public void StartTrial()
 	{
 		trialOn = true;   //set true to begin trial
+		trialSteps = 0;
 	    if (recordData) 
 	    {
 	        recordingData = true;
@@ -300,6 +301,7 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 			if (useIniDataFile) 
 			{
 			    herderAgents[i].transform.position = new Vector3(inidataReader.herderAgentSettings[i].xpos, 1f, inidataReader.herderAgentSettings[i].zpos);
+			    herderAgents[i].GetComponent<Herder_DMPController>().modelSettings = inidataReader.modelSettings;
 			} 
 			else 
 			{

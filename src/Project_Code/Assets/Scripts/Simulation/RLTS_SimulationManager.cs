@@ -263,6 +263,7 @@ public class RLTS_SimulationManager : MonoBehaviour {
             if (useIniDataFile)
             {
                 herderAgents[k].transform.position = new Vector3(inidataReader.herderAgentSettings[k].xpos, 1f, inidataReader.herderAgentSettings[k].zpos);
+                herderAgents[k].GetComponent<Herder_DMPController>().modelSettings = inidataReader.modelSettings;
             } else {
                 herderAgents[k].transform.position = SetRandomHerderPosition();
             }
