@@ -121,6 +121,12 @@ public static class Program
         string experiment = Option("experiment", "ExperimentA");
         List<string> sessions = Option("sessions", "rlts999").Split(',').ToList();
         int trial = int.Parse(Option("trial", "1"));
+        string missing = sessions.FirstOrDefault(s => !Directory.Exists(Application.dataPath + "/ExperimentData/" + experiment + "/" + s + "/ExperimentData"));
+        if (missing != null)
+        {
+            Console.WriteLine("no recorded trials of session {0} in {1}/ExperimentData/{2}", missing, Application.dataPath, experiment);
+            return;
+        }
         Scenes.ReplayScene scene = Scenes.BuildReplay(experiment, sessions, int.Parse(Option("herders", "2")));
         EngineLoop.Step();
         Console.WriteLine("trials: " + string.Join(", ", scene.manager.trialDropdown.options.Select(o => o.text)));
@@ -128,6 +134,8 @@ public static class Program
         scene.manager.trialDropdown.value = trial;
         scene.manager.OnTrialSelected(trial);
         EngineLoop.Step();
+        if (trial == 0)
+            return;
         foreach (LineRenderer line in scene.plotLines.GetComponentsInChildren<LineRenderer>())
             Console.WriteLine("plotted line: {0} points from {1} to {2}", line.positionCount, line.GetPosition(0), line.GetPosition(line.positionCount - 1));
         foreach (PlotExperimentData.InitialHerderInfo state in scene.plot.GetInitialStateOfHerder())
