@@ -38,6 +38,7 @@ public class PlotExperimentData : MonoBehaviour
         SimulationManager.instance.trialDropdown.options.Add(new UnityEngine.UI.Dropdown.OptionData("All Trials"));
 
         FileInfo[] files = new DirectoryInfo(dirPath).GetFiles("*.csv");
+        Array.Sort(files, (a, b) => string.CompareOrdinal(a.Name, b.Name));
         filePaths.Clear();
 
         foreach (FileInfo file in files)
