@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.IO;
+using System.Globalization;
 
 public class RLTS_Hybrid_play_Manager : MonoBehaviour
 {
@@ -110,7 +111,8 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 			    StopTrial(false);
 			    trialSteps = 0;
 			}
-			HerdContainedCheck();
+			if (trialOn)
+			    HerdContainedCheck();
 
 			if (recordingData)
 			{
@@ -524,8 +526,8 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	{
 	    SetFileHeader();
 	    string dataFileName = "";
-        dataFileName = "FirstPersonHerding_" + sessionID + "_trialIdentifier" + trialIdentifier.ToString("00") + "_" + DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + "_" +
-	        DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+        dataFileName = "FirstPersonHerding_" + sessionID + "_trialIdentifier" + trialIdentifier.ToString("00") + "_" + DateTime.Now.Year.ToString() + DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + "_" +
+	        DateTime.Now.Hour.ToString("00") + DateTime.Now.Minute.ToString("00") + DateTime.Now.Second.ToString("00");
 
 	    GetComponent<DataRecorder>().InitializeDataRecording(dataFileName, dataFilePath + "/", fileHeader);
 	}
@@ -579,13 +581,13 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	        for (int h = 0; h < herderAgents.Length; h++)
 	        {
 	            herderAgentJointPosString = herderAgentJointPosString +
-	                herderAgents[h].transform.position.x + "," +
-	                herderAgents[h].transform.position.y + "," +
-	                herderAgents[h].transform.position.z + "," +
-	                herderAgents[h].transform.rotation.x + "," +
-	                herderAgents[h].transform.rotation.y + "," +
-	                herderAgents[h].transform.rotation.z + "," +
-	                herderAgents[h].transform.rotation.w + ",";
+	                herderAgents[h].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.position.z.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.rotation.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.rotation.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.rotation.z.ToString(CultureInfo.InvariantCulture) + "," +
+	                herderAgents[h].transform.rotation.w.ToString(CultureInfo.InvariantCulture) + ",";
 	        }
 	    }
 
@@ -595,16 +597,16 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	        for (int t = 0; t < targetAgents.Length; t++)
 	        {
 	            targetJointPosString = targetJointPosString +
-	                targetAgents[t].transform.position.x + "," +
-	                targetAgents[t].transform.position.y + "," +
-	                targetAgents[t].transform.position.z + "," +
-	                targetAgents[t].transform.rotation.x + "," +
-	                targetAgents[t].transform.rotation.y + "," +
-	                targetAgents[t].transform.rotation.z + "," +
-	                targetAgents[t].transform.rotation.w + "," +
-	                targetAgents[t].GetComponent<Rigidbody>().velocity.x + "," +
-	                targetAgents[t].GetComponent<Rigidbody>().velocity.y + "," +
-	                targetAgents[t].GetComponent<Rigidbody>().velocity.z + "," +
+	                targetAgents[t].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.position.z.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.rotation.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.rotation.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.rotation.z.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].transform.rotation.w.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].GetComponent<Rigidbody>().velocity.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].GetComponent<Rigidbody>().velocity.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                targetAgents[t].GetComponent<Rigidbody>().velocity.z.ToString(CultureInfo.InvariantCulture) + "," +
 	                targetAgents[t].GetComponent<TargetMovement_Controller>().targetContained + "," +
 	                targetAgents[t].GetComponent<TargetMovement_Controller>().targetRunning + "," +
 	                "";
@@ -616,19 +618,19 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	        for (int ob = 0; ob < trObstacles.Length; ob++)
 	        {
 	            obstacleJointPosString = obstacleJointPosString +
-	                trObstacles[ob].transform.position.x + "," +
-	                trObstacles[ob].transform.position.y + "," +
-	                trObstacles[ob].transform.position.z + "," +
+	                trObstacles[ob].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," +
+	                trObstacles[ob].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+	                trObstacles[ob].transform.position.z.ToString(CultureInfo.InvariantCulture) + "," +
 	            "";
 	        }
 	    }
 
 	    string CZString = "";
-	    CZString = containmentZone.transform.position.x + "," +
-	        containmentZone.transform.position.y + "," +
-	        containmentZone.transform.position.z + ",";
+	    CZString = containmentZone.transform.position.x.ToString(CultureInfo.InvariantCulture) + "," +
+	        containmentZone.transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+	        containmentZone.transform.position.z.ToString(CultureInfo.InvariantCulture) + ",";
 
-	    string timeString = Time.timeSinceLevelLoad.ToString();
+	    string timeString = Time.timeSinceLevelLoad.ToString(CultureInfo.InvariantCulture);
 
 	    return herderAgentJointPosString + targetJointPosString + obstacleJointPosString + CZString + timeString;
 	}

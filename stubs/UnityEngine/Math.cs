@@ -117,6 +117,7 @@ namespace UnityEngine
         public static float Exp(float power) => MathF.Exp(power);
         public static float Abs(float f) => MathF.Abs(f);
         public static float Max(float a, float b) => MathF.Max(a, b);
+        public static int Min(int a, int b) => Math.Min(a, b);
     }
 
     public struct Color

@@ -92,6 +92,8 @@ public class AgentTests : SceneTest
     public void DRLPartnerHerdsOnlyOnceThisPlayerIsMaster()
     {
         Scenes.NetworkScene scene = Scenes.BuildNetwork();
+        // the third target is out of the partner's sight
+        scene.targets[2].transform.position = new Vector3(300f, 0f, 300f);
         EngineLoop.Step();
         Scenes.StartExperiment(scene);
         Input.SetKey(KeyCode.UpArrow, true);
@@ -105,10 +107,15 @@ public class AgentTests : SceneTest
         EngineLoop.Run(3f);
         Assert.Same(scene.targets[0].transform, scene.partner.currentTarget);
         Assert.True(Vector3.Distance(start, scene.partner.transform.position) > 5f);
-        // the partner observes itself, both herders under "Herders", the zone and five target slots
+        // the partner observes itself, both herders under "Herders", the zone and five target slots;
+        // each herder's speed against its own last position: the player stands, the partner (second) runs
+        EngineLoop.Step();
         VectorSensor sensor = new VectorSensor();
         scene.partner.GetComponent<DRL_TargetSelectionAgent>().CollectObservations(sensor);
-        Assert.Equal(3 + 2 * 3 + 2 + 5 * 5, sensor.observations.Count);
+        List<float> o = sensor.observations;
+        Assert.Equal(3 + 2 * 3 + 2 + 5 * 5, o.Count);
+        Assert.True(o[2] > 0f);
+        Assert.Equal((0f, o[2]), (o[5], o[8]));
     }
 
     [Fact]
@@ -191,6 +198,13 @@ public class AgentTests : SceneTest
         Vector3 turn = scene.partnerCamera.transform.localRotation.eulerAngles;
         Assert.Equal((0f, 0f), (turn.x, turn.z));
         Assert.NotEqual(0f, turn.y);
+
+        // the head goes on turning until it faces the target, wherever the body heads
+        EngineLoop.Run(5f);
+        Vector3 toTarget = scene.partner.currentTarget.position - scene.partner.transform.position;
+        toTarget.y = 0f;
+        Assert.True(Vector3.Angle(scene.partner.transform.forward, toTarget) > 20f);
+        Assert.True(Vector3.Angle(scene.partnerCamera.transform.forward, toTarget) < 5f);
     }
 
     class Comparer : IEqualityComparer<float>

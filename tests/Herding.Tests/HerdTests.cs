@@ -15,6 +15,8 @@ public class HerdTests : SceneTest
 
         herd.SetRandomAnimalPositions(new Vector3(-20f, 0f, -20f), new Vector3(20f, 0f, 20f), 3f);
         Assert.Equal(0, herd.NumberOfActiveAnimals());
+        Assert.Equal(Vector3.zero, herd.GetHerdCOM());
+        Assert.False(herd.HerdCollected_InCom(5f));
         Assert.All(animals, a => Assert.InRange(a.position.x, -20f, 20f));
         Assert.True(animals.All(a => animals.All(b => a == b || Vector3.Distance(a.position, b.position) >= 3f)));
 
@@ -35,6 +37,7 @@ public class HerdTests : SceneTest
         Assert.Equal(3, herd.NumberOfActiveAnimals());
         Assert.Equal(100f, animals[0].position.y);
         Assert.True(herd.HerdCollected_InTarget(pen));
+        Assert.True(herd.HerdCollected_InCom(5f));
     }
 
     [Fact]

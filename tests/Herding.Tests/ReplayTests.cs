@@ -11,7 +11,7 @@ public class ReplayTests : SceneTest
     {
         string folder = dataPath + "/ExperimentData/ExpA/" + session + "/ExperimentData/";
         Directory.CreateDirectory(folder);
-        IEnumerable<string> rows = Enumerable.Range(0, 600).Select(i => string.Format("{0},1,0,0,0.7071068,0,0.7071068,0,1,{1},0,0,0,1,{2}", offset + i / 10f, i / 10f, i / 50f));
+        IEnumerable<string> rows = Enumerable.Range(0, 600).Select(i => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},1,0,0,0.7071068,0,0.7071068,0,1,{1},0,0,0,1,{2}", offset + i / 10f, i / 10f, i / 50f));
         string file = folder + session + "_trialIdentifier0" + trial + ".csv";
         File.WriteAllText(file, "header\n" + string.Join("\n", rows) + "\n");
         return file;
@@ -20,6 +20,7 @@ public class ReplayTests : SceneTest
     [Fact]
     public void ReplayListsTheTrialsAndPlotsTheChosenOneOfEverySession()
     {
+        System.Globalization.CultureInfo.CurrentCulture = decimalComma;
         // Three recordings a session, written out of the order of their names; trial k starts herder 0 at 10k
         foreach (int trial in new[] { 3, 1, 2 })
         {

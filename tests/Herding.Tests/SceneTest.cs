@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -11,6 +12,9 @@ public abstract class SceneTest : IDisposable
 {
     protected readonly string dataPath = Path.Combine(Path.GetTempPath(), "herding-" + Guid.NewGuid().ToString("N"));
     readonly TextWriter console = Console.Out;
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
+    // A machine whose locale writes decimal commas
+    protected static readonly CultureInfo decimalComma = new CultureInfo("de-DE");
     protected readonly StringWriter log = new StringWriter();
 
     protected SceneTest()
@@ -41,6 +45,7 @@ public abstract class SceneTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        CultureInfo.CurrentCulture = culture;
         EngineLoop.Reset();
         Directory.Delete(dataPath, true);
     }

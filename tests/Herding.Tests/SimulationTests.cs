@@ -72,6 +72,7 @@ public class SimulationTests : SceneTest
     [Fact]
     public void RecordedTrialHasTheHeaderAndOneRowAStep()
     {
+        System.Globalization.CultureInfo.CurrentCulture = decimalComma;
         RLTS_SimulationManager manager = Scenes.BuildSimulation(true, 50);
         EngineLoop.Step();
         Transform[] first = manager.targets;
@@ -82,12 +83,14 @@ public class SimulationTests : SceneTest
         string target = string.Join(",", new[] { "x", "y", "z", "xq", "yq", "zq", "wq", "xv", "yv", "zv", "ct", "run" }.Select(c => "t0" + c));
         Assert.Equal(herder(0) + "," + herder(1) + "," + target + ",cZxpos,cZy,cZz,time", lines[0]);
         Assert.Equal(51, lines.Length);
+        Assert.All(lines, line => Assert.Equal(30, line.Split(',').Length));
         Assert.Equal("-30,1,-20,0,0,0,1,40,1,25,0,0,0,1,30,0,20,0,0,0,1,0,0,0,False,False,0,0,0", string.Join(",", lines[1].Split(',').SkipLast(1)));
     }
 
     [Fact]
     public void IniReaderReadsEachTrialRowInColumnOrder()
     {
+        System.Globalization.CultureInfo.CurrentCulture = decimalComma;
         iniDataReader reader = Scenes.Make("Reader").AddComponent<iniDataReader>();
 
         Assert.Equal(3, reader.ImportIniData("iniSimExperimentC.csv"));

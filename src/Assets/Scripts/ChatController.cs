@@ -30,7 +30,7 @@ public class ChatController : MonoBehaviourPunCallbacks
 
     public override void OnPlayerLeftRoom(Player otherPlayer)
     {
-        phView.RPC("SendChat", RpcTarget.All, otherPlayer, "DISCONNECTED");
+        SendChat(otherPlayer, "DISCONNECTED");
     }
 
     public Text chatHistoryText;

@@ -20,7 +20,7 @@ public class DRL_TargetSelectionAgent : Agent
     public int maxTargets = 5;
     private int[] targetorder;
     private Vector3 myPosition;
-    private Vector3 otherHerderPosition;
+    private Vector3[] otherHerderPosition;
 
     [HideInInspector]
     public Transform currentTarget;
@@ -49,7 +49,7 @@ public class DRL_TargetSelectionAgent : Agent
         // find other herders
         otherHerders = herderParentObject.GetComponentsInChildren<Rigidbody>();
 
-        otherHerderPosition = otherHerders[0].position;
+        otherHerderPosition = System.Array.ConvertAll(otherHerders, herder => herder.position);
     }
 
     public override void OnEpisodeBegin()
@@ -114,7 +114,7 @@ public class DRL_TargetSelectionAgent : Agent
             sensor.AddObservation(otherHerders[i].transform.position.z / positionNormFactor);
 
             // Velocity of other herders
-            velocity_magnitude = (otherHerders[i].transform.position - otherHerderPosition).magnitude/decisionPeriod/Time.fixedDeltaTime;
+            velocity_magnitude = (otherHerders[i].transform.position - otherHerderPosition[i]).magnitude/decisionPeriod/Time.fixedDeltaTime;
         
             if (velocity_magnitude > 10)
             {
@@ -123,7 +123,7 @@ public class DRL_TargetSelectionAgent : Agent
 
             sensor.AddObservation(velocity_magnitude/velocityNormFactor);
 
-            otherHerderPosition = otherHerders[i].transform.position;
+            otherHerderPosition[i] = otherHerders[i].transform.position;
         }
 
         // Observation position of containment area

@@ -125,11 +125,14 @@ public class Herd_Functions : MonoBehaviour
             {
                 //Get the transform component of the rigidbody that makes up the sheep/header components
                 Vector3 animal_pos = animal.GetComponent<Transform>().position;
-                herdCOM = new Vector3(herdCOM.x + animal_pos.x, animal_pos.y, herdCOM.z + animal_pos.z);
+                herdCOM = new Vector3(herdCOM.x + animal_pos.x, herdCOM.y + animal_pos.y, herdCOM.z + animal_pos.z);
                 num_animals_act++;
             }
         }
-        herdCOM = herdCOM / num_animals_act;
+        if (num_animals_act > 0)
+        {
+            herdCOM = herdCOM / num_animals_act;
+        }
         return (herdCOM);
     }
 
@@ -138,7 +141,8 @@ public class Herd_Functions : MonoBehaviour
         Vector3 herd_com_pos = GetHerdCOM();
         Collider[] animals = Physics.OverlapSphere(herd_com_pos, com_radius, animal_layer);
         Collider[] detectObsticals = Physics.OverlapSphere(herd_com_pos, com_radius, fence_layer);
-        bool all_collected = num_animals == animals.Length;
+        int num_animals_act = NumberOfActiveAnimals();
+        bool all_collected = num_animals_act > 0 && num_animals_act == animals.Length;
         bool position_check = false;
         if (all_collected && detectObsticals.Length == 0)
         {

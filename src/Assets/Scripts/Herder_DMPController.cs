@@ -154,7 +154,7 @@ public class Herder_DMPController : MonoBehaviour
          }
          else
          {
-             num_targets = 3;
+             num_targets = runSimulation ? 3 : Mathf.Min(3, fov.visibleTargets.Count);
              
          }
          targets = new Transform[num_targets];

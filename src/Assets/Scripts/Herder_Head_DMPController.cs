@@ -25,12 +25,12 @@ public class Herder_Head_DMPController : MonoBehaviour
         }
 
         float target_angle = Vector3.SignedAngle(currentTarget.position - transform.position, transform.forward, Vector3.up);
-        float goal_rel_angle = transform.eulerAngles.y - target_angle;
+        float goal_rel_angle = target_angle;
 
         Debug.Log(target_angle.ToString() + "  " + goal_rel_angle.ToString());
 
         float yaw_acc = (-b * aDx) - kg * goal_rel_angle;
-        aDx = yaw_acc * Time.deltaTime;
+        aDx += yaw_acc * Time.deltaTime;
 
         Quaternion target = Quaternion.Euler(new Vector3(0, aDx, 0));
         Debug.Log(target);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Globalization;
 using UnityEngine;
 using Photon.Pun;
 
@@ -20,16 +21,16 @@ public class LoadParticipantTargetOrder : MonoBehaviour
 
         if (expFolder == "ExperimentB")
         {
-            TargetOrderInfo trialTargetOrder = new TargetOrderInfo((int)float.Parse(TargetOrderData[0]), 1, 3);
+            TargetOrderInfo trialTargetOrder = new TargetOrderInfo((int)float.Parse(TargetOrderData[0], CultureInfo.InvariantCulture), 1, 3);
 
-            trialTargetOrder.targetOrder[0] = (int)float.Parse(TargetOrderData[1]);
-            trialTargetOrder.targetOrder[1] = (int)float.Parse(TargetOrderData[2]);
-            trialTargetOrder.targetOrder[2] = (int)float.Parse(TargetOrderData[3]);
+            trialTargetOrder.targetOrder[0] = (int)float.Parse(TargetOrderData[1], CultureInfo.InvariantCulture);
+            trialTargetOrder.targetOrder[1] = (int)float.Parse(TargetOrderData[2], CultureInfo.InvariantCulture);
+            trialTargetOrder.targetOrder[2] = (int)float.Parse(TargetOrderData[3], CultureInfo.InvariantCulture);
             return trialTargetOrder.targetOrder;
         }
         else
         {
-            TargetOrderInfo trialTargetOrder = new TargetOrderInfo((int)float.Parse(TargetOrderData[0]), 2, 5);
+            TargetOrderInfo trialTargetOrder = new TargetOrderInfo((int)float.Parse(TargetOrderData[0], CultureInfo.InvariantCulture), 2, 5);
 
             trialTargetOrder.targetOrder[0] = int.Parse(TargetOrderData[2]);
             trialTargetOrder.targetOrder[1] = int.Parse(TargetOrderData[3]);

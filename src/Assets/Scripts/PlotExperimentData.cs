@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
 using System;
+using System.Globalization;
 
 public class PlotExperimentData : MonoBehaviour
 {
@@ -174,7 +175,7 @@ public class PlotExperimentData : MonoBehaviour
                 if (t == startOffSet) // If first iteration - create trajectory start point
                 {
                     _line.positionCount = 2;
-                    linePos = new Vector3(float.Parse(readLine[dataStart_col]), 0.05f, float.Parse(readLine[2 + dataStart_col]));
+                    linePos = new Vector3(float.Parse(readLine[dataStart_col], CultureInfo.InvariantCulture), 0.05f, float.Parse(readLine[2 + dataStart_col], CultureInfo.InvariantCulture));
                     
                     _line.SetPosition(0, linePos);
                     _line.SetPosition(1, linePos);
@@ -184,7 +185,7 @@ public class PlotExperimentData : MonoBehaviour
                 else
                 {
                     _line.positionCount += 1;
-                    linePos = new Vector3(float.Parse(readLine[dataStart_col]), 0.05f, float.Parse(readLine[2 + dataStart_col]));
+                    linePos = new Vector3(float.Parse(readLine[dataStart_col], CultureInfo.InvariantCulture), 0.05f, float.Parse(readLine[2 + dataStart_col], CultureInfo.InvariantCulture));
                     _line.SetPosition(pos_count, linePos);
     
                     pos_count += 1;
@@ -210,13 +211,13 @@ public class PlotExperimentData : MonoBehaviour
         for (int i = 0; i < numberHerders; i++)
         {
             // Herder Position
-            Vector3 initPosition = new Vector3(float.Parse(HerderPos_readLine[dataStart_col]), 0.05f, float.Parse(HerderPos_readLine[2 + dataStart_col]));
+            Vector3 initPosition = new Vector3(float.Parse(HerderPos_readLine[dataStart_col], CultureInfo.InvariantCulture), 0.05f, float.Parse(HerderPos_readLine[2 + dataStart_col], CultureInfo.InvariantCulture));
 
             // Herder Raw Position
-            Vector3 initRawPosition = new Vector3(float.Parse(HerderRot_readLine[dataStart_col]), 0.05f, float.Parse(HerderRot_readLine[2 + dataStart_col]));
+            Vector3 initRawPosition = new Vector3(float.Parse(HerderRot_readLine[dataStart_col], CultureInfo.InvariantCulture), 0.05f, float.Parse(HerderRot_readLine[2 + dataStart_col], CultureInfo.InvariantCulture));
 
             // Herder Rotation
-            Quaternion initRotation = new Quaternion(float.Parse(HerderRot_readLine[3 + dataStart_col]), float.Parse(HerderRot_readLine[4 + dataStart_col]), float.Parse(HerderRot_readLine[5 + dataStart_col]), float.Parse(HerderRot_readLine[6 + dataStart_col]));
+            Quaternion initRotation = new Quaternion(float.Parse(HerderRot_readLine[3 + dataStart_col], CultureInfo.InvariantCulture), float.Parse(HerderRot_readLine[4 + dataStart_col], CultureInfo.InvariantCulture), float.Parse(HerderRot_readLine[5 + dataStart_col], CultureInfo.InvariantCulture), float.Parse(HerderRot_readLine[6 + dataStart_col], CultureInfo.InvariantCulture));
             Vector3 direction = initRawPosition - initPosition;
             float angle = Mathf.Deg2Rad * Vector3.SignedAngle(direction, transform.forward, Vector3.up);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 public class iniDataReader : MonoBehaviour
 {
@@ -68,9 +69,9 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_players; i++)
         {
             iniHerderSettings r = new iniHerderSettings();
-            r.xpos = float.Parse(lineData[varCount]); varCount++;
-            r.zpos = float.Parse(lineData[varCount]); varCount++;
-            r.heading_angle = float.Parse(lineData[varCount]); varCount++;
+            r.xpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            r.zpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            r.heading_angle = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
             herderPlayerSettings.Add(r);
         }
 
@@ -78,9 +79,9 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_herderagents; i++)
         {
             iniHerderSettings r = new iniHerderSettings();
-            r.xpos = float.Parse(lineData[varCount]); varCount++;
-            r.zpos = float.Parse(lineData[varCount]); varCount++;
-            r.heading_angle = float.Parse(lineData[varCount]); varCount++;
+            r.xpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            r.zpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            r.heading_angle = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
             herderAgentSettings.Add(r);
         }
 
@@ -88,8 +89,8 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_targets; i++)
         {
             iniTargetSettings t = new iniTargetSettings();
-            t.xpos = float.Parse(lineData[varCount]); varCount++;
-            t.zpos = float.Parse(lineData[varCount]); varCount++;
+            t.xpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            t.zpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
             targetSettings.Add(t);
         }
 
@@ -97,30 +98,30 @@ public class iniDataReader : MonoBehaviour
         for (int i = 0; i < trialInfo.num_obstacles; i++)
         {
             iniObstacleSettings o = new iniObstacleSettings();
-            o.xpos = float.Parse(lineData[varCount]); varCount++;
-            o.zpos = float.Parse(lineData[varCount]); varCount++;
+            o.xpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            o.zpos = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
             obstacleSettings.Add(o);
         }
 
         if (trialInfo.num_herderagents > 0)
         {
             modelSettings = new iniModelSettings();
-            modelSettings.offSet = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.stopping_distance = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.b = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.k_g = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c1_g = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c2_g = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.k_t = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c3_t = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c4_t = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c5_t = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.k_c = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c6_c = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c7_c = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.k_o = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c8_o = float.Parse(lineData[varCount]); varCount++;
-            modelSettings.c9_o = float.Parse(lineData[varCount]); varCount++;
+            modelSettings.offSet = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.stopping_distance = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.b = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.k_g = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c1_g = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c2_g = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.k_t = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c3_t = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c4_t = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c5_t = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.k_c = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c6_c = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c7_c = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.k_o = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c8_o = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
+            modelSettings.c9_o = float.Parse(lineData[varCount], CultureInfo.InvariantCulture); varCount++;
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System;
 using System.IO;
+using System.Globalization;
 
 
 public class RLTS_SimulationManager : MonoBehaviour {
@@ -72,7 +73,6 @@ public class RLTS_SimulationManager : MonoBehaviour {
     void Awake () {
         //Code in Awake() called before Start()
         Time.timeScale = timeScale;                             //set the TimeScale (running faster helps training and debugging to iterate faster)
-        instance = this;                                        //singleton pattern
         if (instance != null && instance != this) {
             Destroy(this);
             return;
@@ -121,7 +121,8 @@ public class RLTS_SimulationManager : MonoBehaviour {
                 StopTrial(false);
                 trialSteps = 0;
             }
-            HerdContainedCheck();
+            if (trialOn)
+                HerdContainedCheck();
             if (recordingData) {
                 GetComponent<DataRecorder>().SaveData(GetDataString());
             }
@@ -459,8 +460,8 @@ public class RLTS_SimulationManager : MonoBehaviour {
         //make the filename using a timestamp
         string filename = "";
         filename = "FirstPersonHerding_" + sessionID + "_trialIdentifier" + trialIdentifier.ToString("00") + "_" + DateTime.Now.Year.ToString() + 
-                DateTime.Now.Month.ToString() + DateTime.Now.Day.ToString() + "_" + DateTime.Now.Hour.ToString() +
-                DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+                DateTime.Now.Month.ToString("00") + DateTime.Now.Day.ToString("00") + "_" + DateTime.Now.Hour.ToString("00") +
+                DateTime.Now.Minute.ToString("00") + DateTime.Now.Second.ToString("00");
         GetComponent<DataRecorder>().InitializeDataRecording(filename, dataFilePath + "/", fileHeader);
     }
 
@@ -530,10 +531,10 @@ public class RLTS_SimulationManager : MonoBehaviour {
             for (int k = 0; k < herderAgents.Length; k++)
             {
                 //get the herding agent positions and orientation
-                dataHerderAgent += herderAgents[k].transform.position.x.ToString() + "," + herderAgents[k].transform.position.y.ToString() + "," +
-                herderAgents[k].transform.position.z.ToString() + "," + herderAgents[k].transform.rotation.x.ToString() + "," +
-                herderAgents[k].transform.rotation.y.ToString() + "," + herderAgents[k].transform.rotation.z.ToString() + "," +
-                herderAgents[k].transform.rotation.w.ToString() + ",";
+                dataHerderAgent += herderAgents[k].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + herderAgents[k].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+                herderAgents[k].transform.position.z.ToString(CultureInfo.InvariantCulture) + "," + herderAgents[k].transform.rotation.x.ToString(CultureInfo.InvariantCulture) + "," +
+                herderAgents[k].transform.rotation.y.ToString(CultureInfo.InvariantCulture) + "," + herderAgents[k].transform.rotation.z.ToString(CultureInfo.InvariantCulture) + "," +
+                herderAgents[k].transform.rotation.w.ToString(CultureInfo.InvariantCulture) + ",";
             }
         }
 
@@ -544,14 +545,14 @@ public class RLTS_SimulationManager : MonoBehaviour {
             for (int h = 0; h < targetAgents.Length; h++)
             {
                 //get the target transform position and orientation
-                dataTargetAgent += targetAgents[h].transform.position.x.ToString() + "," + targetAgents[h].transform.position.y.ToString() + "," +
-                targetAgents[h].transform.position.z.ToString() + "," + targetAgents[h].transform.rotation.x.ToString() + "," +
-                targetAgents[h].transform.rotation.y.ToString() + "," + targetAgents[h].transform.rotation.z.ToString() + "," +
-                targetAgents[h].transform.rotation.w.ToString() + ",";
+                dataTargetAgent += targetAgents[h].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + targetAgents[h].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+                targetAgents[h].transform.position.z.ToString(CultureInfo.InvariantCulture) + "," + targetAgents[h].transform.rotation.x.ToString(CultureInfo.InvariantCulture) + "," +
+                targetAgents[h].transform.rotation.y.ToString(CultureInfo.InvariantCulture) + "," + targetAgents[h].transform.rotation.z.ToString(CultureInfo.InvariantCulture) + "," +
+                targetAgents[h].transform.rotation.w.ToString(CultureInfo.InvariantCulture) + ",";
 
                 //get the target velocity (x, y, and z coords only)
-                dataTargetAgent += targetAgents[h].GetComponent<Rigidbody>().velocity.x.ToString() + "," + targetAgents[h].GetComponent<Rigidbody>().velocity.y.ToString() + "," +
-                targetAgents[h].GetComponent<Rigidbody>().velocity.z.ToString() + ",";
+                dataTargetAgent += targetAgents[h].GetComponent<Rigidbody>().velocity.x.ToString(CultureInfo.InvariantCulture) + "," + targetAgents[h].GetComponent<Rigidbody>().velocity.y.ToString(CultureInfo.InvariantCulture) + "," +
+                targetAgents[h].GetComponent<Rigidbody>().velocity.z.ToString(CultureInfo.InvariantCulture) + ",";
 
                 //get the state of the target containment (container true) or not (false) 
                 dataTargetAgent += targetAgents[h].GetComponent<TargetMovement_Controller>().targetContained.ToString() + ",";
@@ -568,18 +569,18 @@ public class RLTS_SimulationManager : MonoBehaviour {
             for (int k = 0; k < trObstacles.Length; k++)
             {
                 //environment (obstacle) positions
-                dataObstacles += trObstacles[k].transform.position.x.ToString() + "," + trObstacles[k].transform.position.y.ToString() + "," +
-                            trObstacles[k].transform.position.z.ToString() + ",";
+                dataObstacles += trObstacles[k].transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + trObstacles[k].transform.position.y.ToString(CultureInfo.InvariantCulture) + "," +
+                            trObstacles[k].transform.position.z.ToString(CultureInfo.InvariantCulture) + ",";
             }
         }
 
         //environment structure (only target containment zone for the experiment at this time)
         string dataEnviroStructure = "";
-        dataEnviroStructure = containmentZone.transform.position.x.ToString() + "," + containmentZone.transform.position.y.ToString() + "," + containmentZone.transform.position.z.ToString() + ",";
+        dataEnviroStructure = containmentZone.transform.position.x.ToString(CultureInfo.InvariantCulture) + "," + containmentZone.transform.position.y.ToString(CultureInfo.InvariantCulture) + "," + containmentZone.transform.position.z.ToString(CultureInfo.InvariantCulture) + ",";
         
         //time
         string dataTime = "";
-        dataTime = Time.timeSinceLevelLoad.ToString();
+        dataTime = Time.timeSinceLevelLoad.ToString(CultureInfo.InvariantCulture);
 
         //set all the data to export
         string dataString = dataHerderAgent + dataTargetAgent + dataObstacles + dataEnviroStructure + dataTime;

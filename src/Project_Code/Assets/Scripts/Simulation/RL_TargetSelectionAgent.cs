@@ -26,7 +26,7 @@ public class RL_TargetSelectionAgent : Agent {
     //decison variables
     int[] targetorder;                          //stores the index/number of each target based on how close they are to the center
     Vector3 myPosition;                         //used to check distance change for my position
-    Vector3 yourPosition;                       //used to check distance change for your position (other herder)
+    Vector3[] yourPosition;                     //used to check distance change for your position (each other herder)
     [HideInInspector]
     public Transform currentTarget;             //set the coordinates of the current target for master control script
 
@@ -47,7 +47,7 @@ public class RL_TargetSelectionAgent : Agent {
         decisionPeriod = gameObject.GetComponent<Unity.MLAgents.DecisionRequester>().DecisionPeriod;
         //obtain the initial positions
         myPosition = trHerder.position;
-        yourPosition = otherHerders[0].position;
+        yourPosition = System.Array.ConvertAll(otherHerders, herder => herder.position);
     }
 
     /// <summary>
@@ -97,7 +97,7 @@ public class RL_TargetSelectionAgent : Agent {
             sensor.AddObservation(otherHerders[j].transform.position.x / positionNormFactor);
             sensor.AddObservation(otherHerders[j].transform.position.z / positionNormFactor);
             //herder speed   
-            velocity = (otherHerders[j].transform.position - yourPosition).magnitude / decisionPeriod / Time.fixedDeltaTime;
+            velocity = (otherHerders[j].transform.position - yourPosition[j]).magnitude / decisionPeriod / Time.fixedDeltaTime;
             
             if ((velocity > 10.0f)) {
                 velocity = 0.0f;
@@ -105,7 +105,7 @@ public class RL_TargetSelectionAgent : Agent {
             sensor.AddObservation(velocity / velocityNormFactor);
 
             //update the tracker
-            yourPosition = otherHerders[j].transform.position;
+            yourPosition[j] = otherHerders[j].transform.position;
         }
 
         //Containment Zone observations
