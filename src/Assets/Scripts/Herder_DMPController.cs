@@ -264,7 +264,7 @@ public class Herder_DMPController : MonoBehaviour
          float yawAcceleration = (-modelSettings.b * aDx) - modelSettings.k_g * goal_rel_angle * (Mathf.Exp(-modelSettings.c1_g * goalVector.magnitude) + modelSettings.c2_g) + fieldMovement;
          aDx = yawAcceleration * Time.fixedDeltaTime;
 
-         tr.Rotate(Vector3.up * (aDx * 57.29578f));
+         tr.Rotate(Vector3.up * (aDx * Mathf.Rad2Deg));
 
          if (goalVector.magnitude < goalDistanceApproachThreshold && Vector3.Magnitude(target_location) < approachDistanceThreshold)
          {
