@@ -81,9 +81,9 @@ public class FieldOfView : MonoBehaviour
 
 			if (Vector3.Angle(transform.forward, dirToTarget) < viewAngle / 2)
 			{
-                TargetMovement_Controller PP = target.GetComponent<TargetMovement_Controller>();
+                TargetMovement_Controller targetController = target.GetComponent<TargetMovement_Controller>();
 
-                TargetInfo targetInfo = new TargetInfo(PP.targetNumber, target.transform, PP.inContainmentArea);
+                TargetInfo targetInfo = new TargetInfo(targetController.targetNumber, target.transform, targetController.inContainmentArea);
 
                 visibleTargets.Add(targetInfo);
 			}
