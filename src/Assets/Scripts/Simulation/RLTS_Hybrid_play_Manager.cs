@@ -384,11 +384,11 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 
 			if (useIniDataFile) 
 			{
-			    target = (GameObject)Instantiate(targetPrefab, new Vector3(inidataReader.targetSettings[i].xpos, 0f, inidataReader.targetSettings[i].zpos), Quaternion.identity);
+			    target = Instantiate(targetPrefab, new Vector3(inidataReader.targetSettings[i].xpos, 0f, inidataReader.targetSettings[i].zpos), Quaternion.identity);
 			} 
 			else 
 			{
-			    target = (GameObject)Instantiate(targetPrefab, SetRandomTargetPosition(), Quaternion.identity);
+			    target = Instantiate(targetPrefab, SetRandomTargetPosition(), Quaternion.identity);
 			}
 
 			targetAgents[i] = target.GetComponentInChildren<Rigidbody>();
@@ -453,11 +453,11 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 		{
 			if (useIniDataFile) 
 			{
-			    obstacle = (GameObject)Instantiate(obstaclePrefab, new Vector3(inidataReader.obstacleSettings[i].xpos, 1, inidataReader.obstacleSettings[i].zpos), Quaternion.identity);
+			    obstacle = Instantiate(obstaclePrefab, new Vector3(inidataReader.obstacleSettings[i].xpos, 1, inidataReader.obstacleSettings[i].zpos), Quaternion.identity);
 			} 
 			else 
 			{
-			    obstacle = (GameObject)Instantiate(obstaclePrefab, SetRandomObstaclePosition(), Quaternion.identity);
+			    obstacle = Instantiate(obstaclePrefab, SetRandomObstaclePosition(), Quaternion.identity);
 			}
 			trObstacles[i] = obstacle.transform;
 			trObstacles[i].parent = Obstacles.transform;
