@@ -352,17 +352,14 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 	public Vector3 SetRandomHerderPosition()
 	{
 		//Set initial x-z position to be in one of the four quadrants in testing scene enclosure
-		bool fd_position_xsign_p, fd_position_zsign_p;
         
 		Vector3 herderPosition = new Vector3(UnityEngine.Random.Range(minInitialPosition.x, maxInitialPosition.x), 1f, UnityEngine.Random.Range(minInitialPosition.z, maxInitialPosition.z));
-		fd_position_xsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-		if (fd_position_xsign_p) 
+		if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 		{
 			herderPosition.x = herderPosition.x * -1f;
 		}
 
-		fd_position_zsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-		if (fd_position_zsign_p) 
+		if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 		{
 			herderPosition.z = herderPosition.z * -1f;
 		}
@@ -422,18 +419,14 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 
 	public Vector3 SetRandomTargetPosition()
 	{
-		bool fd_position_xsign_p, fd_position_zsign_p;
-
 	    //Set initial x-z position to be in one of the four quadrants in testing scene enclosure
 		Vector3 targetPosition = new Vector3(UnityEngine.Random.Range(minInitialPosition.x, maxInitialPosition.x), 0f, UnityEngine.Random.Range(minInitialPosition.z, maxInitialPosition.z));
-		fd_position_xsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-		if (fd_position_xsign_p) 
+		if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 		{
 			targetPosition.x = targetPosition.x * -1f;
 		}
 
-		fd_position_zsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-		if (fd_position_zsign_p) 
+		if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 		{
 			targetPosition.z = targetPosition.z * -1f;
 		}
@@ -478,18 +471,14 @@ public class RLTS_Hybrid_play_Manager : MonoBehaviour
 
 	public Vector3 SetRandomObstaclePosition()
 	{
-		bool fd_position_xsign_p, fd_position_zsign_p;
-
 	    //Set initial x-z position to be in one of the four quadrants in testing scene enclosure
 	    Vector3 obPosition = new Vector3(UnityEngine.Random.Range(minInitialPosition.x, maxInitialPosition.x), 0f, UnityEngine.Random.Range(minInitialPosition.z, maxInitialPosition.z));
-	    fd_position_xsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-	    if (fd_position_xsign_p) 
+	    if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 	    {
 	        obPosition.x = obPosition.x * -1f;
 	    }
 
-		fd_position_zsign_p = (UnityEngine.Random.Range(-1f, 1f) < 0f);
-		if (fd_position_zsign_p) 
+		if (UnityEngine.Random.Range(-1f, 1f) < 0f) 
 		{
 			obPosition.z = obPosition.z * -1f;
 		}
