@@ -16,7 +16,7 @@ public class DRL_TargetSelectionAgent : Agent
     public bool active = false;
     private Transform trHerder;
     private Rigidbody rbHerder;
-    private bool[] targetsContianed;
+    private bool[] targetsContained;
     public int maxTargets = 5;
     private int[] targetorder;
     private Vector3 myPosition;
@@ -69,7 +69,7 @@ public class DRL_TargetSelectionAgent : Agent
     {
         // Add targets
         targets = herd.GetComponentsInChildren<Rigidbody>();
-        targetsContianed = new bool[targets.Length];
+        targetsContained = new bool[targets.Length];
     }
 
     /// <summary>
@@ -182,17 +182,17 @@ public class DRL_TargetSelectionAgent : Agent
         // Reward for containing/uncontaining target
         for (int i = 0; i < targets.Length; i++)
         {
-            if (targets[i].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea != targetsContianed[i])
+            if (targets[i].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea != targetsContained[i])
             {
                 if (targets[i].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea)
                 {
                     AddReward(0.6f / targets.Length);
-                    targetsContianed[i] = true;
+                    targetsContained[i] = true;
                 }
                 else
                 {
                     AddReward(-1.2f / targets.Length);
-                    targetsContianed[i] = false;
+                    targetsContained[i] = false;
                 }
             }
         }
@@ -220,7 +220,7 @@ public class DRL_TargetSelectionAgent : Agent
     }
 
 
-    private float[] GetTargetDistnacesFromContainmentArea()
+    private float[] GetTargetDistancesFromContainmentArea()
     {
         float[] distances = new float[targets.Length];
 

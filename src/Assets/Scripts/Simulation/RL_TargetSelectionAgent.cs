@@ -16,7 +16,7 @@ public class RL_TargetSelectionAgent : Agent {
     public float velocityNormFactor = 5.0f;     //normalize velocity to up to 5.0 m/s could improve on this (used as ML-Agents state)
     public Rigidbody[] otherHerders;            //array of rigidbodies for other herd dog (single dog = N-1 Agent version of observation space)
     Rigidbody[] targets;                        //array of target rigidbodies (from TargetMovementController)
-    bool[] targetsContianed;                    //array to track if targets have been contained for reward calculation
+    bool[] targetsContained;                    //array to track if targets have been contained for reward calculation
     Transform trHerder;                         //this agent's transform (this script attached to this agent's GameObject)
     Rigidbody rbHerder;                         //this Rigidbody is used by the script to apply force to move this Agent physically
     public Transform containmentArea;           //the target containment area
@@ -65,7 +65,7 @@ public class RL_TargetSelectionAgent : Agent {
     ///</summary>
     public void SetTargets(GameObject herd) {
         targets = herd.GetComponentsInChildren<Rigidbody>();
-        targetsContianed = new bool[targets.Length];
+        targetsContained = new bool[targets.Length];
     }
 
     /// <summary>
@@ -161,14 +161,14 @@ public class RL_TargetSelectionAgent : Agent {
         //check the target containment status
         for (int j = 0; j < targets.Length; j++) {
             //target contained event and during containment
-            if (targets[j].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea != targetsContianed[j]){
+            if (targets[j].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea != targetsContained[j]){
                 if (targets[j].gameObject.GetComponent<TargetMovement_Controller>().inContainmentArea) {
                     AddReward(0.6f / targets.Length);               //total reward over all targets = 0.6
-                    targetsContianed[j] = true;
+                    targetsContained[j] = true;
                     continue;
                 } else {
                     AddReward(-1.2f / targets.Length);              //outside target containment area has higher magnitude than containment to discourage
-                    targetsContianed[j] = false;                    //total penalty over all targets = -1.2
+                    targetsContained[j] = false;                    //total penalty over all targets = -1.2
                    continue;
                 } 
             }
@@ -209,7 +209,7 @@ public class RL_TargetSelectionAgent : Agent {
     ///     a desirable result.
     /// </summary>
     //returns an array of the distances of each target from the containment area
-    float[] GetTargetDistnacesFromContainmentArea() {
+    float[] GetTargetDistancesFromContainmentArea() {
         float[] containmentDistance = new float[targets.Length];
 
         for (int j = 0; j < targets.Length; j++) {
