@@ -49,7 +49,6 @@ public class Herd_Functions : MonoBehaviour
         {
             foreach (Rigidbody animal in animals)
             {
-                Vector3 initAnimalPosition = animal.gameObject.GetComponent<TargetMovement_Controller>().initPos;
                 animal.transform.position = new Vector3(animal.transform.position.x, 100.0f, animal.transform.position.z);
                 animal.velocity = Vector3.zero;
                 animal.angularVelocity = Vector3.zero;
@@ -74,7 +73,6 @@ public class Herd_Functions : MonoBehaviour
             }
             else
             {
-                Vector3 initAnimalPosition = animal.gameObject.GetComponent<TargetMovement_Controller>().initPos;
                 animal.transform.position = new Vector3(animal.transform.position.x, 100.0f, animal.transform.position.z);
                 animal.velocity = Vector3.zero;
                 animal.angularVelocity = Vector3.zero;
